@@ -1,0 +1,28 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Calsaria.Units;
+using Calsaria.WyBus;
+using priteTec;
+
+namespace priteTec
+{
+    /// <summary>
+    /// Pairs an inclination unit with its display text, for example as one entry in a selection
+    /// list.
+    /// </summary>
+    internal class AngleUnitEntry
+    {
+        public EDisplayInclinationUnit Tp { get; set; }
+        public String Name { get; set; }
+        public AngleUnitEntry(EDisplayInclinationUnit tp, string name) { Tp = tp; Name = name; }
+
+    }
+    internal class TemperatureUnitEntry
+    {
+        public EDisplayTemperaturUnit Tp { get; set; }
+        public String Name { get; set; }
+        public TemperatureUnitEntry(EDisplayTemperaturUnit tp, string name) { Tp = tp; Name = name; }
+
+    }
+}
