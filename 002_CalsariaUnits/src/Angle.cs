@@ -146,10 +146,10 @@ namespace Calsaria.Units {
 						var dms = new DMS(displayUnit.ConvertTo(value) * 60 * 60);
 						if (!forceExactValue) {
 							// Integer division snaps seconds to the nearest stepSize multiple,
-							// rounding half up; e.g. 37 with step 5 gives 35 and 40, so 40.
+							// rounding half up; e.g. 37 with step 5 gives 35 and 40, so 35.
 							var stepDown = dms.Seconds / stepSize * stepSize;
 							var stepUp = (dms.Seconds / stepSize + 1) * stepSize;
-							var seconds = dms.Seconds >= (stepDown + stepUp) / 2 ? stepUp : stepDown;
+							var seconds = dms.Seconds * 2 >= stepDown + stepUp ? stepUp : stepDown;
 
 							var degrees = dms.Degrees;
 							var minutes = dms.Minutes;

@@ -55,14 +55,13 @@ namespace Calsaria.Units
         [LengthUnit(1e-3, "mm", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?m(?:illi)?m(?:eter(?:s)?)?[]]?", LocalizationKey = "Length_Millimeter")]
         Millimeter,
         /// <summary>
-        /// The alternation is not grouped, so "u" alone already matches one branch, and the μ
-        /// branch carries the rest of the pattern.
+        /// "u" stands for μ where the μ sign cannot be typed.
         /// </summary>
         [LengthUnitType(LengthUnitType.Metric)]
-        [LengthUnit(1e-6, "μm", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?u|μ(?:icro)?m(?:eter(?:s)?)?[]]?", LocalizationKey = "Length_Micrometer")]
+        [LengthUnit(1e-6, "μm", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?(?:u|μ)(?:icro)?m(?:eter(?:s)?)?[]]?", LocalizationKey = "Length_Micrometer")]
         Micrometer,
         [LengthUnitType(LengthUnitType.Metric)]
-        [LengthUnit(1e-9, "nm", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?n(?:ano)?m!i(?:eter(?:s)?)?[]]?", LocalizationKey = "Length_Nanometer")]
+        [LengthUnit(1e-9, "nm", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?n(?:ano)?m(?!i)(?:eter(?:s)?)?[]]?", LocalizationKey = "Length_Nanometer")]
         NanoMeter,
         /// <summary>
         /// The factor mixes double and float; 1000.0f is exact in float, so the result stays 0.0254
@@ -82,7 +81,7 @@ namespace Calsaria.Units
         [LengthUnit(0.0254, "in", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?in(?:ch(?:es)?)?[]]?", LocalizationKey = "Length_Inch")]
         Inch,
         [LengthUnitType(LengthUnitType.Imperial)]
-        [LengthUnit(0.0254 / 1000000.0f, "μin", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?u|μ(?:icro)?in(?:ch(?:es)?)?[]]?", LocalizationKey = "Length_Micro_Inch")]
+        [LengthUnit(0.0254 / 1000000.0f, "μin", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?(?:u|μ)(?:icro)?in(?:ch(?:es)?)?[]]?", LocalizationKey = "Length_Micro_Inch")]
         MicroInch,
         /// <summary>
         /// 12.0f is exact in float, so a foot is 0.0254 * 12 = 0.3048 m, a yard 0.9144 m and a mile
@@ -95,7 +94,7 @@ namespace Calsaria.Units
         [LengthUnit(0.0254 * 12.0f * 3.0f, "yd", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?(?:yd|yard[s]?)[]]?", LocalizationKey = "Length_Yard")]
         Yard,
         [LengthUnitType(LengthUnitType.Imperial)]
-        [LengthUnit(0.0254 * 12.0f * 5280.0f, "mi", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?(?:mi(?:le[s]?))[]]?", LocalizationKey = "Length_Mile")]
+        [LengthUnit(0.0254 * 12.0f * 5280.0f, "mi", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?(?:mi(?:le[s]?)?)[]]?", LocalizationKey = "Length_Mile")]
         Mile,
         [LengthUnitType(LengthUnitType.Imperial | LengthUnitType.Obsolete)]
         [LengthUnit(0.0254 * 12.0f * 5280.0f * 3.0f, "league", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?(?:league[s]?)[]]?", LocalizationKey = "Length_League")]
@@ -107,7 +106,7 @@ namespace Calsaria.Units
         /// Nautical miles are fixed directly in meters rather than derived from the inch.
         /// </summary>
         [LengthUnitType(LengthUnitType.Imperial)]
-        [LengthUnit(1852d, "Nmi", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?(?:n(aut(ical)?)?\s*mi(les?)?)[]]?", LocalizationKey = "Length_NauticalMile")] // International Standard for Nautical Miles
+        [LengthUnit(1852d, "Nmi", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?(?:[nN](aut(ical)?)?\s*mi(les?)?)[]]?", LocalizationKey = "Length_NauticalMile")] // International Standard for Nautical Miles
         NauticalMile, 
         [LengthUnitType(LengthUnitType.Constants)]
         [LengthUnit(6371e3, "ea", LocalizationKey = "")]
@@ -125,7 +124,7 @@ namespace Calsaria.Units
         [LengthUnit(1.30462448928e20, "hl", LocalizationKey = "Length_HubbleLength")]
         HubbleLength,
         [LengthUnitType(LengthUnitType.Constants)]
-        [LengthUnit(1.61619997e-35, "ℓP", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?(?:planck(?:\s*length[s]?)?)[]]?", LocalizationKey = "Length_PlanckLength")]
+        [LengthUnit(1.61619997e-35, "ℓP", RegularExpression = @"([+-]?\s*\d*[.,]?\d*(?:e[+-]?\d*)?)\s*[[]?(?:ℓP|planck(?:\s*length[s]?)?)[]]?", LocalizationKey = "Length_PlanckLength")]
         PlanckLength, // or more precisely 1.6162 × 10−35 m
     }
 }

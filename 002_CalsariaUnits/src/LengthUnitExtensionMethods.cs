@@ -31,14 +31,12 @@ namespace Calsaria.Units
         {
             return lengthUnit switch
             {
-                LengthUnit.Feet or
-                LengthUnit.Inches or
-                LengthUnit.FractionalInches or
-                LengthUnit.Yards or
-                LengthUnit.Miles or
-                LengthUnit.BungeeMiles or
-                LengthUnit.LightYears or
-                LengthUnit.AstronomicalUnits => true,
+                LengthUnit.Foot or
+                LengthUnit.Inch or
+                LengthUnit.Yard or
+                LengthUnit.Mile or
+                LengthUnit.LightYear or
+                LengthUnit.AstronomicalUnit => true,
                 _ => false,
             };
         }
@@ -82,7 +80,7 @@ namespace Calsaria.Units
             }
             // Falls back to Meters when nothing matched, even if the default unit was used for the
             // value.
-            lengthUnit = tmp ?? LengthUnit.Meters;
+            lengthUnit = tmp ?? LengthUnit.Meter;
             return success;
         }
 
@@ -106,6 +104,14 @@ namespace Calsaria.Units
             base(unitPostfix, regex, humanFriendlyResourceName)
         {
             this.inMeters = inMeters;
+        }
+
+        /// <summary>
+        /// The form LengthUnit uses; the pattern and name key are set through RegularExpression and
+        /// LocalizationKey.
+        /// </summary>
+        public LengthUnitAttribute(double inMeters, string unitPostfix) : this(inMeters, unitPostfix, null, null)
+        {
         }
 
         public double ToMeters(double length)
