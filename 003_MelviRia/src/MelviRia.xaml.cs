@@ -27,6 +27,7 @@ namespace MelviRia
 		public MelviRia(string ApplicationName, string ApplicationVersion, string CompanyName, string WyBusVersion, CultureInfo Language)
 		{
 			InitializeComponent();
+			Closing += MelviRia_Closing;
 			WindowStartupLocation = WindowStartupLocation.CenterScreen;
 			this.Translate(Language);
 
