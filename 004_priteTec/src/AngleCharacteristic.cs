@@ -66,7 +66,30 @@ namespace priteTec
             {
                 a.UnitFormatSettings = _fs[unit];
             }
-            return a.ToString();
+            return a.ToString(false);
+        }
+
+        private static readonly Dictionary<EDisplayInclinationUnit, AngleUnit> _angleUnits = new Dictionary<EDisplayInclinationUnit, AngleUnit>
+        {
+            { EDisplayInclinationUnit.deg, AngleUnit.Degree_dms },
+            { EDisplayInclinationUnit.mm_m, AngleUnit.MilliMeterPerMeter },
+            { EDisplayInclinationUnit.um_m, AngleUnit.MicroMeterPerMeter },
+            { EDisplayInclinationUnit.rad, AngleUnit.Radian },
+            { EDisplayInclinationUnit.mRad, AngleUnit.MilliRadian },
+        };
+
+        /// <summary>
+        /// The device gives radians, shown here in the selected unit (deg as degrees, minutes and
+        /// seconds). Raw and non-numeric values pass through unconverted.
+        /// </summary>
+        public override string ConvertValue(CalsariaValueBase value)
+        {
+            string text = base.ConvertValue(value);
+            if (!(value?.ValueObj is double || value?.ValueObj is float) || !_angleUnits.ContainsKey(selectedAngeUnit))
+            {
+                return text;
+            }
+            return formatAngle(new Angle(System.Convert.ToDouble(value.ValueObj), _angleUnits[selectedAngeUnit]), selectedAngeUnit);
         }
 
 

@@ -1,4 +1,3 @@
-using ApiServiceCore;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,11 +1,9 @@
-using Calsaria.Explorer3;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Threading.Tasks;
-using Calsaria.Explorer3.bustree;
 
 namespace priteTec
 {

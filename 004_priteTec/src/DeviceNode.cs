@@ -401,7 +401,6 @@ namespace priteTec
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ConnectionStatusImageVisibility)));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ConnectionStatusImg)));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsConnected)));
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsSamplingAllowed)));
 
         }
         public override string ToString()

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Serilog;
-using Calsaria.Calculations;
 using Calsaria.WyBus;
 using Calsaria.Units;
 

@@ -34,6 +34,19 @@ namespace priteTec
         {
         }
 
+        /// <summary>
+        /// The device gives °C; fahrenheit is converted from it.
+        /// </summary>
+        public override string ConvertValue(CalsariaValueBase value)
+        {
+            string text = base.ConvertValue(value);
+            if (selectedTemperatureUnit != EDisplayTemperaturUnit.fahrenheit || !(value?.ValueObj is double || value?.ValueObj is float))
+            {
+                return text;
+            }
+            return (System.Convert.ToDouble(value.ValueObj) * 9 / 5 + 32).ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         public override void setSelectedUnit(EDisplayInclinationUnit selectedUnitInclination, EDisplayTemperaturUnit selectedUnitTemperature)
         {
             // The inclination argument is ignored. The re-read runs without a token.

@@ -118,7 +118,7 @@ namespace priteTec
                 panelConfig.IsEnabled = true;
                 // Behind a W201 adaptor the reversal measurement cannot be started by hand, so the
                 // notice is shown and the run button disabled.
-                if((_device.ParentDevice != null) && (_device.ParentDevice.DeviceType == (ECalsariaDeviceType.W201_Adaptor))) {
+                if((_device.ParentDevice != null) && (_device.ParentDevice.DeviceType == (EDeviceType.W201_Adaptor))) {
                     pnlRmNotSupported.Visibility = System.Windows.Visibility.Visible;
                     panelExecuteRm.IsEnabled = false;
                 }

@@ -49,6 +49,7 @@ namespace priteTec
             _cancelButtonText = btnCancel.Content as string;
             pnlSearchingPending.Visibility = Visibility.Hidden;
             pnlEnterValue.Visibility = Visibility.Hidden;
+            pnlEnterBufferValue.Visibility = Visibility.Hidden;
             pnlShowInfo.Visibility = Visibility.Hidden;
             pnlConnectPending.Visibility = Visibility.Hidden;
             trvDevices.IsEnabled = true;
@@ -318,6 +319,8 @@ namespace priteTec
             // notifications.
             trvDevices.ItemsSource = null;
             trvDevices.ItemsSource = _deviceNodes;
+            // New nodes show their values in the selected units.
+            onUnitChanged();
 
             // Sampling and expansion are restored only after rebinding, because they are matched
             // against the newly created nodes.

@@ -695,7 +695,7 @@ namespace priteTec
 
         private void ShowAbout()
         {
-            var about = new MelviRia(_applicationName, _applicationVersion, "CALSARIA",
+            var about = new MelviRia.MelviRia(_applicationName, _applicationVersion, "CALSARIA",
                 _wyBus.Version, CultureInfo.InstalledUICulture);
             about.ShowDialog();
         }

@@ -72,6 +72,7 @@ namespace Calsaria.WyBus
             Value.Simulate = simulate;
             ChannelName = Add(4, "Channel name", "", rw, channelName);
             SamplingTime = Add(5, "Sampling time", "ms", rw, 1000u);
+            Add(6, "Offset", channelType == EChannelType.CHANNEL_TYPE_TEMPERATURE ? "°C" : "rad", rw, 0.0f);
         }
     }
 
