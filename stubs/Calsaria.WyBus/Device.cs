@@ -37,37 +37,37 @@ namespace Calsaria.WyBus
     }
 
     /// <summary>
-    /// Standard protocol addresses from min to max.
+    /// Addresses from min to max of the standard or the extended protocol.
     /// </summary>
-    public class CalsariaScanRangeStandardSystem : CalsariaScanRange
+    public abstract class CalsariaScanRangeAddresses : CalsariaScanRange
     {
+        private readonly bool _extended;
+
         public int Min { get; }
         public int Max { get; }
 
-        public CalsariaScanRangeStandardSystem(CalsariaInterface itf, int min, int max) : base(itf)
+        protected CalsariaScanRangeAddresses(CalsariaInterface itf, int min, int max, bool extended) : base(itf)
         {
             Min = min;
             Max = max;
+            _extended = extended;
         }
 
-        internal override bool Covers(CalsariaDevice device) => !device.ExtendedProtocol && device.Address >= Min && device.Address <= Max;
+        internal override bool Covers(CalsariaDevice device) => device.ExtendedProtocol == _extended && device.Address >= Min && device.Address <= Max;
     }
 
-    /// <summary>
-    /// Extended protocol addresses from min to max.
-    /// </summary>
-    public class CalsariaScanRangeBlueSystem32 : CalsariaScanRange
+    public class CalsariaScanRangeStandardSystem : CalsariaScanRangeAddresses
     {
-        public int Min { get; }
-        public int Max { get; }
-
-        public CalsariaScanRangeBlueSystem32(CalsariaInterface itf, int min, int max) : base(itf)
+        public CalsariaScanRangeStandardSystem(CalsariaInterface itf, int min, int max) : base(itf, min, max, false)
         {
-            Min = min;
-            Max = max;
         }
+    }
 
-        internal override bool Covers(CalsariaDevice device) => device.ExtendedProtocol && device.Address >= Min && device.Address <= Max;
+    public class CalsariaScanRangeBlueSystem32 : CalsariaScanRangeAddresses
+    {
+        public CalsariaScanRangeBlueSystem32(CalsariaInterface itf, int min, int max) : base(itf, min, max, true)
+        {
+        }
     }
 
     /// <summary>
