@@ -181,11 +181,9 @@ namespace Calsaria.WyBus
             _services.Add(device);
         }
 
-        internal CalsariaValueService AddValueService(EValueSrvChannelType channel, EChannelType channelType, string channelName, double value, Func<object, object> simulate)
+        internal void AddValueService(EValueSrvChannelType channel, EChannelType channelType, string channelName, double value, Func<object, object> simulate)
         {
-            var service = new CalsariaValueService(this, channel, channelType, channelName, value, simulate);
-            _services.Add(service);
-            return service;
+            _services.Add(new CalsariaValueService(this, channel, channelType, channelName, value, simulate));
         }
 
         internal void AddService(CalsariaService service) => _services.Add(service);

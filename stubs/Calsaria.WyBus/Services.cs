@@ -110,9 +110,11 @@ namespace Calsaria.WyBus
                 {
                     Odometer.Write(Odometer.Value + 1);
                     Position.Write(1 - Position.Value);
-                    var interval = Interval.Value == 1 ? 0u : Interval.Value;
-                    Interval.Write(interval);
-                    return interval;
+                    if (Interval.Value == 1)
+                    {
+                        Interval.Write(0u);
+                    }
+                    return Interval.Value;
                 }
                 return 0u;
             };
