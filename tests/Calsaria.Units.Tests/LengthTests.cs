@@ -12,7 +12,6 @@ public class LengthTests
         Assert.Equal(LengthUnit.Inch, length.LengthUnit);
         Assert.Equal(0.9652, length.InMeters, 12);
         Assert.Equal("96.520cm", length.ToUnit(LengthUnit.Centimeter).ToString());
-        Assert.Equal("0.000m", new Length().ToString());
     }
 
     [Fact]

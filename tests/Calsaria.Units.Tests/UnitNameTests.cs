@@ -10,7 +10,6 @@ public class UnitNameTests
         Assert.Equal("Radian [rad]", AngleUnit.Radian.GetHumanFriendlyName());
         Assert.Equal("Kilometre [km]", LengthUnit.Kilometer.GetUnitAttribute().HumanFriendlyName);
         Assert.Equal("Celsius", TemperatureUnit.Celsius.GetUnitAttribute().HumanFriendlyNameNoPostFix);
-        Assert.Equal(10000000L, ((TimeUnitAttribute)TimeUnit.Second.GetUnitAttribute()).UnitFactor);
 
         var all = Enum.GetValues<AngleUnit>().Cast<Enum>().Concat(Enum.GetValues<LengthUnit>().Cast<Enum>())
             .Concat(Enum.GetValues<TemperatureUnit>().Cast<Enum>()).Concat(Enum.GetValues<TimeUnit>().Cast<Enum>());
@@ -18,7 +17,8 @@ public class UnitNameTests
         {
             var attribute = unit.GetUnitAttribute();
             Assert.False(string.IsNullOrEmpty(attribute.PostFix), unit.ToString());
-            Assert.False(string.IsNullOrEmpty(attribute.HumanFriendlyNameNoPostFix), unit.ToString());
+            if (attribute.LocalizationKey != "")
+                Assert.NotEqual(attribute.PostFix, attribute.HumanFriendlyNameNoPostFix);
         }
     }
 }

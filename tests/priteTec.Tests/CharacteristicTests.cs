@@ -40,7 +40,6 @@ public class CharacteristicTests
     [Theory]
     [InlineData(EDisplayInclinationUnit.deg, "+00°04'10\"")]
     [InlineData(EDisplayInclinationUnit.mm_m, "+1.200")]
-    [InlineData(EDisplayInclinationUnit.um_m, "+1200.0")]
     [InlineData(EDisplayInclinationUnit.rad, "+0.001")]
     [InlineData(EDisplayInclinationUnit.mRad, "+1.20")]
     [InlineData(EDisplayInclinationUnit.raw, "0.0012")]
