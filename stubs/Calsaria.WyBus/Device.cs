@@ -71,7 +71,7 @@ namespace Calsaria.WyBus
     }
 
     /// <summary>
-    /// Wireless ranges: the simulation has no wireless devices.
+    /// Wireless ranges: the simulated wireless device is reached only through its hub on the cable.
     /// </summary>
     public class CalsariaScanRangeBle : CalsariaScanRange
     {
@@ -129,6 +129,7 @@ namespace Calsaria.WyBus
         private readonly List<CalsariaService> _services = new List<CalsariaService>();
         private readonly HashSet<EDeviceFeature> _features;
         private readonly CalsariaCharacteristicUint8 _busAddress;
+        private readonly CalsariaCharacteristic<string> _firmwareVersion;
 
         internal WyBus Bus { get; }
         internal bool ExtendedProtocol { get; }
@@ -138,12 +139,21 @@ namespace Calsaria.WyBus
         /// </summary>
         internal int Address => _busAddress.Value;
 
+        /// <summary>
+        /// The hub through which a wireless device is reached: it is found with its hub and goes
+        /// with it. The device itself stays top-level, so ParentDevice is null.
+        /// </summary>
+        internal CalsariaDevice Hub { get; init; }
+
         public int DeviceId { get; } = Interlocked.Increment(ref _nextId);
         public EDeviceType DeviceType { get; }
         public string DeviceTypeName { get; }
         public string SerialNumber { get; }
         public string HardwareRevision { get; }
-        public CalsariaVersion FirmwareVersion { get; internal set; }
+        /// <summary>
+        /// The device service's index 9, so a firmware update changes both.
+        /// </summary>
+        public CalsariaVersion FirmwareVersion => new CalsariaVersion(_firmwareVersion.Value);
         public CalsariaInterface Interface { get; }
         public CalsariaDevice ParentDevice => null;
         public string Icon => WyBus.BlankIcon;
@@ -162,7 +172,6 @@ namespace Calsaria.WyBus
             DeviceTypeName = deviceTypeName;
             SerialNumber = serialNumber;
             ExtendedProtocol = extendedProtocol;
-            FirmwareVersion = new CalsariaVersion(firmwareVersion);
             HardwareRevision = ((char)('A' + hardwareRevision - 1)).ToString();
             _features = new HashSet<EDeviceFeature>(features);
 
@@ -172,7 +181,7 @@ namespace Calsaria.WyBus
             device.Add(1, "Name", "", rw, deviceTypeName);
             device.Add(3, "Hardware revision", "", read, hardwareRevision);
             device.Add(new CalsariaCharacteristicUint8(device, 6, "Log level", "#0:Off;1:Error;2:Warning;3:Info;4:Debug", rw, 3));
-            device.Add(9, "Firmware version", "", read, firmwareVersion);
+            _firmwareVersion = device.Add(9, "Firmware version", "", read, firmwareVersion);
             _busAddress = device.Add(new CalsariaCharacteristicUint8(device, 11, "WyBus address", "", rw, address));
             var messages = 0;
             device.Add(12, "Debug text", "", read, "").Simulate = _ => $"debug message {++messages} from {serialNumber}";

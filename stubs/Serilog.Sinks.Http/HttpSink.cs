@@ -33,7 +33,7 @@ namespace Serilog.Sinks.Http
         public static LoggerConfiguration Http(this LoggerSinkConfiguration sinkConfiguration, string requestUri,
             long? queueLimitBytes, IHttpClient httpClient, TimeSpan? period = null)
         {
-            var options = new BatchingOptions { BufferingTimeLimit = period ?? TimeSpan.FromSeconds(2) };
+            var options = new BatchingOptions { BufferingTimeLimit = period ?? TimeSpan.FromSeconds(2), QueueLimit = null };
             return sinkConfiguration.Sink(new HttpSink(requestUri, httpClient), options);
         }
     }
