@@ -145,6 +145,12 @@ namespace Calsaria.Units {
 						// e.g. 1.5° becomes 5400 seconds.
 						var dms = new DMS(displayUnit.ConvertTo(value) * 60 * 60);
 						if (!forceExactValue) {
+							// With trailing digits the whole parts come from the seconds rounded at
+							// those digits and cut down, so 37.6 seconds reads 37.6 and not 38.6.
+							var secondsRounded = Math.Round(dms.TotalSecondsExact, Math.Min(15, actualFormatSettings.TrailingDigits));
+							if (actualFormatSettings.TrailingDigits > 0) {
+								dms = new DMS(Math.Floor(secondsRounded));
+							}
 							// Integer division snaps seconds to the nearest stepSize multiple,
 							// rounding half up; e.g. 37 with step 5 gives 35 and 40, so 35.
 							var stepDown = dms.Seconds / stepSize * stepSize;
@@ -174,9 +180,7 @@ namespace Calsaria.Units {
 							stb.Append(actualFormatSettings.ToLeadingNumbersString(seconds));
 							if (actualFormatSettings.TrailingDigits > 0) {
 								stb.Append('.');
-								// The fraction comes from the exact seconds, so it can disagree
-								// with the stepped seconds shown before it.
-								stb.Append(actualFormatSettings.ToTrailingNumbersString(dms.SecondsExact));
+								stb.Append(actualFormatSettings.ToTrailingNumbersString(secondsRounded - dms.TotalSecondsExact));
 							}
 						}
 						else {
@@ -267,7 +271,11 @@ namespace Calsaria.Units {
 
 		public bool TryParseFrom(string valueString)
 		{
-			return TryParse(valueString, _angleUnit, out _angleValueRadian);
+			if (!TryParse(valueString, _angleUnit, out double angleValueRadian)) {
+				return false;
+			}
+			_angleValueRadian = angleValueRadian;
+			return true;
 		}
 
 		private static bool ParseNumberFromString(string valueString, out double value)
@@ -286,9 +294,10 @@ namespace Calsaria.Units {
 
 			//This is not necessary, but will parse what the double.Tostring()-method returns
 			//if no dms-symbols can be found
-			if (double.TryParse(valueString, out value)) {
+			if (double.TryParse(valueString, NumberStyles.Any, CultureInfo.InvariantCulture, out value)) {
 				return true;
 			}
+			value = double.NaN;
 
 			if (double.TryParse(match.Groups[3].Value, NumberStyles.Any, CultureInfo.InvariantCulture, out var val)) {
 				// Value stays NaN until some part is found, so a string with no part at all fails.
@@ -464,9 +473,18 @@ namespace Calsaria.Units {
 		public override Enum UnitType { get => AngleUnit; set => AngleUnit = (AngleUnit)value; }
 
 		/// <summary>
-		/// On success this also replaces the unit with the one found in the text.
+		/// On success this also replaces the unit with the one found in the text; on failure both
+		/// stay as they were.
 		/// </summary>
-		public override bool TryParse(string s) => TryParse(s, _angleUnit, out _angleUnit, out _angleValueRadian);
+		public override bool TryParse(string s)
+		{
+			if (!TryParse(s, _angleUnit, out var angleUnit, out var angleValueRadian)) {
+				return false;
+			}
+			_angleUnit = angleUnit;
+			_angleValueRadian = angleValueRadian;
+			return true;
+		}
 
 		public override Array GetUnitValues() => Enum.GetValues(typeof(AngleUnit));
 

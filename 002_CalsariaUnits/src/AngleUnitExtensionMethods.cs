@@ -109,6 +109,6 @@ namespace Calsaria.Units
 		public static string GetHumanFriendlyName(this AngleUnit angleUnit) => angleUnit.GetAngleUnitAttribute().HumanFriendlyName;
 		public static string GetHumanFriendlyNameNoPostFix(this AngleUnit angleUnit) => angleUnit.GetAngleUnitAttribute().HumanFriendlyNameNoPostFix;
 		public static string ToString(this AngleUnit angleUnit) => angleUnit.GetHumanFriendlyName();
-		public static string GetDescription(this AngleUnit angleUnit) => angleUnit.ToString();
+		public static string GetDescription(this AngleUnit angleUnit) => angleUnit.GetHumanFriendlyName();
 	}
 }

@@ -144,9 +144,17 @@ namespace Calsaria.Units {
 		}
 
 		/// <summary>
-		/// Unlike the constructor, this keeps the current unit even when the text names another.
+		/// Unlike the constructor, this keeps the current unit even when the text names another; on
+		/// failure the value stays as it was.
 		/// </summary>
-		public override bool TryParse(string s) => LengthUnitExtensionMethods.TryParse(out _, out _meters, s, _lengthUnit);
+		public override bool TryParse(string s)
+		{
+			if (!LengthUnitExtensionMethods.TryParse(out _, out var meters, s, _lengthUnit)) {
+				return false;
+			}
+			_meters = meters;
+			return true;
+		}
 
 		public override Array GetUnitValues() => Enum.GetValues(typeof(LengthUnit));
 

@@ -68,9 +68,11 @@ namespace Calsaria.Units
             }
 
             // The coefficient arrays are passed in reverse order, so CUBSM1 writes its D into _a
-            // and its A into _d. A false result, such as for fewer than five points, is ignored
-            // and leaves the arrays zero.
-            CUBSM1(_points.Count, xValues, yValues, DefaultPValue, _yy, _a, _b, _c, _d);
+            // and its A into _d. A false result, such as for fewer than five points, throws.
+            if (!CUBSM1(_points.Count, xValues, yValues, DefaultPValue, _yy, _a, _b, _c, _d))
+            {
+                throw new ArgumentException("A smoothing spline needs at least five points with distinct X values.");
+            }
 
             SensorSplineData = new SplineInterval[_points.Count];
             for (int i = 0; i < _points.Count; i++)
@@ -318,7 +320,7 @@ namespace Calsaria.Units
         {
             int k;
 
-            if (i > n)
+            if (i >= n - 1)
             {
                 i = 0;
             }
@@ -339,7 +341,7 @@ namespace Calsaria.Units
                 {
                     return 0;
                 }
-                k = n;
+                k = n - 1;
             }
 
             while (k > i + 1)

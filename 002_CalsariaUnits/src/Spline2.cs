@@ -108,7 +108,7 @@ namespace Calsaria.Units
             }
 
             // Not-a-knot also reads a second step width, so it needs at least three points.
-            if (points.Count < 2)
+            if (points.Count < 2 || points.Count < 3 && (boundaryCondition == BoundaryCondition.NotAKnot || boundaryCondition == BoundaryCondition.ZerotronicTypeC))
             {
                 throw new ArgumentOutOfRangeException(String.Format("Points list to short ({0} entries).", points.Count));
             }

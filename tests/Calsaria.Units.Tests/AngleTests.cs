@@ -45,6 +45,26 @@ public class AngleTests
         Assert.Equal("+02°00'00\"", Angle.ToString(AngleUnit.Degree.ConvertFrom(1 + 59.0 / 60 + 58.0 / 3600), preset, false));
         Assert.Equal("-00°00'35\"", Angle.ToString(AngleUnit.Degree.ConvertFrom(-37.0 / 3600), preset, false));
         Assert.Equal("+00°00'40\"", Angle.ToString(AngleUnit.Degree.ConvertFrom(37.5 / 3600), preset, false));
+
+        var tenths = new AnglePreset(AngleUnit.Degree_dms, 1, 2, 1, true, "dms.s");
+        Assert.Equal("+00°00'37.6\"", Angle.ToString(AngleUnit.Degree.ConvertFrom(37.6 / 3600), tenths, false));
+        Assert.Equal("+00°00'59.6\"", Angle.ToString(AngleUnit.Degree.ConvertFrom(59.6 / 3600), tenths, false));
+    }
+
+    [Fact]
+    public void PlainNumberInDmsUnitIsReadTheSameInEveryCulture()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        try
+        {
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            Assert.True(Angle.TryParse("1.5", AngleUnit.Degree_dms, out double radian));
+            Assert.Equal(1.5, AngleUnit.Degree.ConvertTo(radian), 12);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -32,6 +32,16 @@ public class SplineTests
     }
 
     [Fact]
+    public void SmoothingSplineRejectsTooFewPointsAndFindsTheLastInterval()
+    {
+        Assert.Throws<ArgumentException>(() => new Spline(new double[] { 0, 1, 2 }, new double[] { 0, 1, 4 }));
+
+        int i = X.Length - 1;
+        Assert.Equal(0, Spline.INTONE(X, X.Length, 5, ref i));
+        Assert.Equal(X.Length - 2, i);
+    }
+
+    [Fact]
     public void EachBoundaryConditionInterpolates()
     {
         var cube = X.Select(x => x * x * x).ToArray();
