@@ -145,10 +145,17 @@ namespace Calsaria.Logging
                         buffered: false);
                 }
 
+                #endregion
+            }
+
+            // Assigned once every sink is configured, and before the notices below, so they reach
+            // the new sinks.
+            Log.Logger = configuration.CreateLogger();
+
+            if (sinks == null || sinks.Count == 0)
+            {
                 if (logfilePath == null)
                 {
-                    // These messages are written before Log.Logger is replaced, so they reach the
-                    // previous logger, not the new sinks.
                     Log.Warning("NO Logfile specified");
                 }
                 else
@@ -159,12 +166,7 @@ namespace Calsaria.Logging
                 {
                     Log.Information($"Log buffering is enabled (max {maxSize} entries)");
                 }
-
-                #endregion
             }
-
-            // Assigned last so the global logger is only swapped once every sink is configured.
-            Log.Logger = configuration.CreateLogger();
         }
 
         public static void InitLogWithHttp(string programName, string logUri, string? logfilePath)
@@ -209,8 +211,9 @@ namespace Calsaria.Logging
         public static void Deinitialize()
         {
             Log.Information("Logger deinitialized");
-            // Only resets the flag; Log.Logger and sinks stay active until the next init replaces
-            // them.
+            // Flushes and closes the sinks (pending HTTP batches are posted, the log file is
+            // released); Log.Logger stays silent until the next init.
+            Log.CloseAndFlush();
             _init = false;
         }
 

@@ -95,7 +95,7 @@ public class CalsariaLoggerTests
     }
 
     [Fact]
-    public async Task HttpInitPostsBatchWithProgramAndMachineHeaders()
+    public void HttpInitPostsBatchWithProgramAndMachineHeadersAndDeinitializeFlushes()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -105,27 +105,35 @@ public class CalsariaLoggerTests
         using var listener = new HttpListener();
         listener.Prefixes.Add(uri);
         listener.Start();
+        var requests = new List<(string Body, string Program, string Machine)>();
+        _ = Task.Run(async () =>
+        {
+            while (true)
+            {
+                var context = await listener.GetContextAsync();
+                lock (requests)
+                    requests.Add((new StreamReader(context.Request.InputStream).ReadToEnd(),
+                        context.Request.Headers["X-program-name"], context.Request.Headers["X-machine-name"]));
+                context.Response.StatusCode = 200;
+                context.Response.Close();
+            }
+        });
+        var message = "http " + Guid.NewGuid();
         try
         {
             CalsariaLogger.InitLogWithHttp("testProgram", uri, null);
-            var message = "http " + Guid.NewGuid();
             Log.Information(message);
-
-            var received = listener.GetContextAsync();
-            Assert.Same(received, await Task.WhenAny(received, Task.Delay(TimeSpan.FromSeconds(20))));
-            var context = await received;
-            var body = new StreamReader(context.Request.InputStream).ReadToEnd();
-            context.Response.StatusCode = 200;
-            context.Response.Close();
-
-            Assert.Contains(message, body);
-            Assert.Equal("testProgram", context.Request.Headers["X-program-name"]);
-            Assert.Equal(Environment.MachineName, context.Request.Headers["X-machine-name"]);
         }
         finally
         {
             CalsariaLogger.Deinitialize();
-            Log.Logger = Serilog.Core.Logger.None;
+        }
+
+        lock (requests)
+        {
+            Assert.Contains(requests, r => r.Body.Contains(message));
+            Assert.Contains(requests, r => r.Body.Contains("Logger deinitialized"));
+            Assert.All(requests, r => Assert.Equal(("testProgram", Environment.MachineName), (r.Program, r.Machine)));
         }
     }
 
