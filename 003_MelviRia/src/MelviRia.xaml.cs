@@ -110,9 +110,9 @@ namespace MelviRia
 						var path = createTemporaryLogFile(stringResult);
 						Process.Start("notepad.exe", path);
 					}
-					catch (Exception)
+					catch (Exception ex)
 					{
-
+						MessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
 					}
 				}
 			}
@@ -120,8 +120,8 @@ namespace MelviRia
 
 		private void BtnSendLogFilesByEmail_Click(object sender, RoutedEventArgs args)
 		{
-			// The finally block resets the cursor even when zipping or writing fails. The
-			// exception itself still propagates.
+			// The finally block resets the cursor even when zipping or writing fails; the error is
+			// shown to the user.
 			Cursor = System.Windows.Input.Cursors.Wait;
 			try
 			{
@@ -139,6 +139,10 @@ namespace MelviRia
 					FileName = path,
 					UseShellExecute = true
 				});
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 			finally
 			{
