@@ -46,7 +46,7 @@ namespace priteTec
         /// <summary>
         /// Device access runs off the UI thread. onFinished and Show run on the UI thread only once
         /// the log-level characteristic is found. If it is missing, or anything throws, the window
-        /// is not shown and onFinished is not called.
+        /// is not shown, onFinished is not called and the debug notification is released again.
         /// </summary>
         public void Open(Action onFinished)
         {
@@ -67,7 +67,7 @@ namespace priteTec
                         }
                     }
 
-                    _logLevelCharacteristic = service.GetCharacteristicByIndex(LogLevelCharacteristicIndex) as CalsariaCharacteristicUint8;
+                    _logLevelCharacteristic = service?.GetCharacteristicByIndex(LogLevelCharacteristicIndex) as CalsariaCharacteristicUint8;
                     if (_logLevelCharacteristic != null)
                         Utils.RunOnUIThread(() =>
                         {
@@ -77,10 +77,13 @@ namespace priteTec
                             onFinished();
                             Show();
                         });
+                    else
+                        Window_Closing(this, new CancelEventArgs());
                 }
                 catch (Exception ex)
                 {
                     Log.Error("Error while enable notification for debug messages of device " + _calsariaDevice.SerialNumber + ": " +  ex.Message);
+                    Window_Closing(this, new CancelEventArgs());
                 }
             });
         }
@@ -135,6 +138,8 @@ namespace priteTec
                 catch (CalsariaException ex)
                 {
                     Log.Error($"Can not set log level {levelEntry.Value} on device {_calsariaDevice.SerialNumber}");
+                    // The box goes back to the level the device still has.
+                    cmbLoglevel.SelectedIndex = (int)_logLevelCharacteristic.Value;
                 }
             }
         }

@@ -333,9 +333,13 @@ namespace priteTec
             {
                 if (node2.DeviceType == EDeviceType.Wytron)
                     return String.Compare(node1.SerialNumber, node2.SerialNumber);
+                else if (node2.DeviceType == EDeviceType.Wymon || node2.DeviceType == EDeviceType.MAC484)
+                    return 1;
                 else
                     return -1;
             }
+            else if (node2.DeviceType == EDeviceType.Wymon || node2.DeviceType == EDeviceType.MAC484 || node2.DeviceType == EDeviceType.Wytron)
+                return 1;
             else return String.Compare(node1.SerialNumber, node2.SerialNumber);
         }
         /// <summary>
@@ -355,9 +359,13 @@ namespace priteTec
             {
                 if (node2.ServiceType == EServiceType.Value)
                     return String.Compare(node1.Name, node2.Name);
+                else if (node2.ServiceType == EServiceType.Status)
+                    return 1;
                 else
                     return -1;
             }
+            else if (node2.ServiceType == EServiceType.Status || node2.ServiceType == EServiceType.Value)
+                return 1;
             else
                 return String.Compare(node1.Name, node2.Name);
         }

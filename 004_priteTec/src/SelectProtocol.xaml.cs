@@ -142,8 +142,8 @@ namespace priteTec
 
         public override void Next()
         {
-            // Each field is written to Settings as soon as it parses. A FormatException part way
-            // through leaves the earlier fields updated but unsaved, and returns without advancing
+            // Each field is written to Settings as soon as it parses. A FormatException or an
+            // OverflowException (a number above 255) part way through leaves the earlier fields updated but unsaved, and returns without advancing
             // the wizard.
             try
             {
@@ -157,7 +157,7 @@ namespace priteTec
                 garbeLioWindow.Settings.ExtAddressEnd = _maxAddressExt;
                 garbeLioWindow.Settings.TunneledWyDcpEnabled = chkAllowTunneledWyDCP.IsChecked.Value;
             }
-            catch (FormatException)
+            catch (Exception e) when (e is FormatException || e is OverflowException)
             {
                 Log.Error("Wrong value in application proeprties");
                 return;

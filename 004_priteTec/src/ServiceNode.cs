@@ -353,7 +353,7 @@ namespace priteTec
 
         public override string ToString()
         {
-            return string.Format("Service node " + Name + " of device " + Service.Device.SerialNumber);
+            return "Service node " + Name + " of device " + Service.Device.SerialNumber;
         }
     }
 }

@@ -127,7 +127,8 @@ namespace priteTec
                 int intervalNew = textToSeconds(txtInterval.Text);
                 // 0 is accepted alongside 600 s to one week because an interval of 0 is shown as
                 // OFF.
-                if (((intervalNew >= minInterval) || (intervalNew == 0)) && (intervalNew <= maxInterval))
+                bool intervalValid = ((intervalNew >= minInterval) || (intervalNew == 0)) && (intervalNew <= maxInterval);
+                if (intervalValid)
                 {
                     pnlPushInfo.Visibility = System.Windows.Visibility.Hidden;
                     txtInterval.Background = Brushes.White;
@@ -135,20 +136,20 @@ namespace priteTec
                 }
                 else
                 {
-                    // Both checks share one hint panel. Its text is only set while it is hidden,
-                    // so when both fields are invalid the interval hint stays.
-                    if (pnlPushInfo.Visibility == System.Windows.Visibility.Hidden)
-                    {
-                        lblPushInfo.Content = "Please enter an interval of 0" + " or " + secondsToText(minInterval) + " to " + secondsToText(maxInterval);
-                        pnlPushInfo.Visibility = System.Windows.Visibility.Visible;
-                    }
+                    // Both checks share one hint panel. The interval hint is written first and the
+                    // gate time hint only into a hidden panel, so when both fields are invalid the
+                    // interval hint stays.
+                    lblPushInfo.Content = "Please enter an interval of 0" + " or " + secondsToText(minInterval) + " to " + secondsToText(maxInterval);
+                    pnlPushInfo.Visibility = System.Windows.Visibility.Visible;
                     txtInterval.Background = Brushes.Red;
                     btnRunWriteInterval.IsEnabled = false;
                 }
                 uint gatetime = textToGatetime(txtGateTime.Text);
                 if ((gatetime >= minGateTime) && (gatetime <= maxGateTime))
                 {
-                    pnlPushInfo.Visibility = System.Windows.Visibility.Hidden;
+                    // The interval hint stays while the interval is invalid.
+                    if (intervalValid)
+                        pnlPushInfo.Visibility = System.Windows.Visibility.Hidden;
                     txtGateTime.Background = Brushes.White;
                     btnRunWriteGatetime.IsEnabled = true;
                 }

@@ -299,8 +299,8 @@ namespace priteTec
                 {
                     var ttype = device.Interface.InterfaceType;
                     // Wireless devices without a parent node are hung under the connect root node,
-                    // not added at top level.
-                    if (ttype == EPortType.Bluetooth || ttype == EPortType.BluetoothLE || ttype == EPortType.Wyblue)
+                    // not added at top level, when there is one.
+                    if (rootNode != null && (ttype == EPortType.Bluetooth || ttype == EPortType.BluetoothLE || ttype == EPortType.Wyblue))
                     {
                         rootNode.AddDevice(device, token);
                     }
@@ -410,7 +410,14 @@ namespace priteTec
                 DeviceNode node = _getDeviceNode(device.URL);
                 if (node != null)
                 {
-                    _deviceNodes.Remove(node);
+                    // A device nested under another node is removed from that node's children.
+                    if (!_deviceNodes.Remove(node))
+                    {
+                        foreach (DeviceNode parent in _deviceNodes)
+                        {
+                            parent.Children.Remove(node);
+                        }
+                    }
                     trvDevices.ItemsSource = null;
                     trvDevices.ItemsSource = _deviceNodes;
                 }

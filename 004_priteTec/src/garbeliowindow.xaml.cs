@@ -194,10 +194,9 @@ namespace priteTec
                 if (_closing)
                     return false;
 
-                string json = File.ReadAllText(f);
-
-                try // load firmware file could raise CalsariaException (for example fw-file is invalid
+                try // reading could raise an IOException and loading a CalsariaException (for example fw-file is invalid
                 {
+                    string json = File.ReadAllText(f);
                     var fw = _wyBus.LoadFirmwareBuffer(json);
                     _firmwareList.Add(fw);
 
@@ -209,6 +208,10 @@ namespace priteTec
                     // Invalid firmware files are logged and skipped, so one bad file does not stop
                     // the rest from loading.
                     Log.Error("Load firmware {0} faile with error {1}", f, e.ErrorCode);
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                {
+                    Log.Error("Read firmware {0} failed with error {1}", f, e.Message);
                 }
             }
             return true;
@@ -621,6 +624,7 @@ namespace priteTec
 
             try
             {
+                bool written = false;
                 var channel = selectedDevice.GetDeviceService();
                 if (channel != null)
                 {
@@ -631,9 +635,10 @@ namespace priteTec
                     if (chr != null)
                     {
                         chr.Write(newWyBusAddress);
+                        written = true;
                     }
                 }
-                _pageDevices.SetPushInfo($"WyBus Address of device {selectedDevice.SerialNumber} changed to {newWyBusAddress}");
+                _pageDevices.SetPushInfo(written ? $"WyBus Address of device {selectedDevice.SerialNumber} changed to {newWyBusAddress}" : "ERROR: Change wyBus Address failed!");
             }
             catch (CalsariaException e)
             {

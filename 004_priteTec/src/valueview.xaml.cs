@@ -20,6 +20,7 @@ namespace priteTec
         private const int channelCountInView = 7;
         List<characteristicView> _channels = new List<characteristicView>();
         private WyBus _wyBus;
+        private System.Windows.Threading.DispatcherTimer _dispatcherTimer;
 
         /// <summary>
         /// Without a bus, a timer or subscriptions, these four rows never receive values or
@@ -47,10 +48,10 @@ namespace priteTec
 
             // Redraws every view every 500 ms on the dispatcher thread, however often bus values
             // arrive.
-            System.Windows.Threading.DispatcherTimer dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
-            dispatcherTimer.Tick += dispatcherTimer_Tick;
-            dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
-            dispatcherTimer.Start();
+            _dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
+            _dispatcherTimer.Tick += dispatcherTimer_Tick;
+            _dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
+            _dispatcherTimer.Start();
 
             _wyBus.OnCharacteristicChanged += _wyBus_onCharacteristicChanged;
             _wyBus.OnDeviceConnectionState += _wyBus_onDeviceConnectionState;
@@ -127,9 +128,11 @@ namespace priteTec
 
         public override void Back()
         {
-            // Unsubscribing before leaving stops value updates from reaching this page after
-            // navigation.
+            // Unsubscribing and stopping the timer before leaving stops value updates and redraws
+            // from reaching this page after navigation; a new page is built on the next visit.
             _wyBus.OnCharacteristicChanged -= _wyBus_onCharacteristicChanged;
+            _wyBus.OnDeviceConnectionState -= _wyBus_onDeviceConnectionState;
+            _dispatcherTimer.Stop();
             base.Back();
         }
 
