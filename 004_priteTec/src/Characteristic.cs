@@ -119,7 +119,7 @@ namespace priteTec
         {
             CalsariaService s = characteristic.Service;
 
-            if (s.ServiceType == EServiceType.SERVICE_VALUE)
+            if (s.ServiceType == EServiceType.VALUE_SERVICE)
             {
                 CalsariaValueService v = (CalsariaValueService)s;
 
@@ -154,7 +154,7 @@ namespace priteTec
             }
             catch (CalsariaException)
             {
-                if (_characteristic.Service.Device.DeviceConnectionState == EDeviceConnectionState.DEVICE_CONNECTED)
+                if (_characteristic.Service.Device.DeviceConnectionState == EDeviceConnectionState.Connected)
                 {
                     Log.Error("Exception while getting the value of characteristic " + _characteristic.URL);
                 }

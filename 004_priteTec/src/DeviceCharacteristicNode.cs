@@ -51,7 +51,7 @@ namespace priteTec
                     return true;
                 }
 
-                if (_characteristic.CharacteristicObj.Service.ServiceType == EServiceType.SERVICE_VALUE)
+                if (_characteristic.CharacteristicObj.Service.ServiceType == EServiceType.VALUE_SERVICE)
                 {
                     if (Index == 3)
                     {
@@ -85,7 +85,7 @@ namespace priteTec
             if (characteristic.Service.Device.IsConnected)
             {
 
-                IsWritable = characteristic.Permission == ECharacteristicPermission.CHARACTERISTIC_PERMISSION_READWRITE;
+                IsWritable = characteristic.Permission == ECharacteristicPermission.ReadWrite;
 
 
 

@@ -83,13 +83,13 @@ namespace priteTec
                 // it later does not re-filter existing children.
                 if (!garbeLioWindow.Settings.AdvancedEnabled)
                 {
-                    if (service.ServiceType == EServiceType.Status)
+                    if (service.ServiceType == EServiceType.DEVICE_SERVICE)
                     {
                         Children.Add(new ServiceNode(service, token));
                     }
-                    else if (service.ServiceType == EServiceType.Value)
+                    else if (service.ServiceType == EServiceType.VALUE_SERVICE)
                     {
-                        // Services of type Value are cast to CalsariaValueService; with advanced
+                        // Value services are cast to CalsariaValueService; with advanced
                         // mode off, only channel types 0 to 3 are listed and all others are left
                         // out of the tree.
                         byte channelType = ((CalsariaValueService)service).ChannelType.Value;
@@ -343,28 +343,28 @@ namespace priteTec
             else return String.Compare(node1.SerialNumber, node2.SerialNumber);
         }
         /// <summary>
-        /// Status services come first, then Value services, then the rest, each group ordered by
+        /// Device services come first, then value services, then the rest, each group ordered by
         /// Name.
         /// </summary>
         public static int CompareServiceNodes(ServiceNode node1, ServiceNode node2)
         {
-            if (node1.ServiceType == EServiceType.Status)
+            if (node1.ServiceType == EServiceType.DEVICE_SERVICE)
             {
-                if (node2.ServiceType == EServiceType.Status)
+                if (node2.ServiceType == EServiceType.DEVICE_SERVICE)
                     return String.Compare(node1.Name, node2.Name);
                 else
                     return -1;
             }
-            else if (node1.ServiceType == EServiceType.Value)
+            else if (node1.ServiceType == EServiceType.VALUE_SERVICE)
             {
-                if (node2.ServiceType == EServiceType.Value)
+                if (node2.ServiceType == EServiceType.VALUE_SERVICE)
                     return String.Compare(node1.Name, node2.Name);
-                else if (node2.ServiceType == EServiceType.Status)
+                else if (node2.ServiceType == EServiceType.DEVICE_SERVICE)
                     return 1;
                 else
                     return -1;
             }
-            else if (node2.ServiceType == EServiceType.Status || node2.ServiceType == EServiceType.Value)
+            else if (node2.ServiceType == EServiceType.DEVICE_SERVICE || node2.ServiceType == EServiceType.VALUE_SERVICE)
                 return 1;
             else
                 return String.Compare(node1.Name, node2.Name);

@@ -238,7 +238,7 @@ namespace priteTec
                 // While the device is connected, a bus error is only logged. Once the device is
                 // disconnected, the error becomes a cancellation if one was requested; otherwise
                 // it is ignored. In both cases the node keeps the characteristics built so far.
-                if (_service.Device.DeviceConnectionState == EDeviceConnectionState.CONNECTED)
+                if (_service.Device.DeviceConnectionState == EDeviceConnectionState.Connected)
                 {
                     Serilog.Log.Error("CalsariaException while creating service node: " + service.URL);
                 }

@@ -29,8 +29,8 @@ public partial class ValueInput : UserControl
         lblSetCharUnit.Text = _editedCharacteristic.Unit;
 
         // float shortcuts shown only for float characteristics
-        pnlFloatShortcuts.Visibility = ( c.CharacteristicType == ECharacteristicType.Float 
-            || c.CharacteristicType == ECharacteristicType.DoubleFloat
+        pnlFloatShortcuts.Visibility = ( c.CharacteristicType == ECharacteristicType.CHARACTERISTIC_TYPE_FLOAT 
+            || c.CharacteristicType == ECharacteristicType.CHARACTERISTIC_TYPE_DOUBLE
             ) ? Visibility.Visible : Visibility.Collapsed;
 
         // should we render enum box ?

@@ -811,7 +811,7 @@ namespace priteTec
             if (permission == ECharacteristicPermission.Write || permission == ECharacteristicPermission.ReadWrite)
             {
                 CalsariaCharacteristicBase characteristic = charNode.Characteristic.CharacteristicObj;
-                if (characteristic.CharacteristicType == ECharacteristicType.Buffer || characteristic.CharacteristicType == ECharacteristicType.LargeBuffer)
+                if (characteristic.CharacteristicType == ECharacteristicType.CHARACTERISTIC_TYPE_BLOB || characteristic.CharacteristicType == ECharacteristicType.LargeBuffer)
                 {
                     pnlEnterBufferValue.Show(charNode, (ok, msg) =>
                     {

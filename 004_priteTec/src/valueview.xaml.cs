@@ -85,7 +85,7 @@ namespace priteTec
             // device went away.
             Utils.RunOnUIThread(() =>
             {
-                if (connectionState == EDeviceConnectionState.disconnected || connectionState == EDeviceConnectionState.disconnecting)
+                if (connectionState == EDeviceConnectionState.Disconnected || connectionState == EDeviceConnectionState.disconnecting)
                 {
                     foreach (characteristicView ch in _channels)
                     {

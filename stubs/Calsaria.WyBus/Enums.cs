@@ -1,5 +1,5 @@
 // Stand-in for the device bus library Calsaria.WyBus, which no registry serves: the enums and small
-// types that priteTec names. Where priteTec calls one value by several names, they are one value.
+// types that priteTec names.
 namespace Calsaria.WyBus
 {
     public enum ELogLevel { Verbose, Debug, Information, Warning, Error }
@@ -24,11 +24,8 @@ namespace Calsaria.WyBus
         Discovered,
         Connecting,
         Connected,
-        CONNECTED = Connected,
-        DEVICE_CONNECTED = Connected,
         disconnecting,
         Disconnected,
-        disconnected = Disconnected,
         LostConnection,
         Idle,
         Removed,
@@ -66,10 +63,7 @@ namespace Calsaria.WyBus
     public enum EServiceType
     {
         DEVICE_SERVICE = 1,
-        Status = DEVICE_SERVICE,
         VALUE_SERVICE = 2,
-        Value = VALUE_SERVICE,
-        SERVICE_VALUE = VALUE_SERVICE,
         VALUE_SERVICE_SAMPLING = 3,
         TRIGGER_DEVICE = 4,
         TRIGGER_REMOTECONTROL = 5,
@@ -101,12 +95,9 @@ namespace Calsaria.WyBus
         CHARACTERISTIC_TYPE_U8, CHARACTERISTIC_TYPE_U16, CHARACTERISTIC_TYPE_U32, CHARACTERISTIC_TYPE_U64,
         CHARACTERISTIC_TYPE_S8, CHARACTERISTIC_TYPE_S16, CHARACTERISTIC_TYPE_S32, CHARACTERISTIC_TYPE_S64,
         CHARACTERISTIC_TYPE_FLOAT,
-        Float = CHARACTERISTIC_TYPE_FLOAT,
         CHARACTERISTIC_TYPE_DOUBLE,
-        DoubleFloat = CHARACTERISTIC_TYPE_DOUBLE,
         CHARACTERISTIC_TYPE_STRING,
         CHARACTERISTIC_TYPE_BLOB,
-        Buffer = CHARACTERISTIC_TYPE_BLOB,
         LargeBuffer,
     }
 
@@ -114,8 +105,7 @@ namespace Calsaria.WyBus
     {
         Read,
         Write,
-        CHARACTERISTIC_PERMISSION_READWRITE,
-        ReadWrite = CHARACTERISTIC_PERMISSION_READWRITE,
+        ReadWrite,
     }
 
     public enum EValueStatus
