@@ -21,7 +21,7 @@ namespace Calsaria.Logging
             {
                 ClientCertificateOptions = ClientCertificateOption.Manual,
                 ServerCertificateCustomValidationCallback =
-                    (httpRequestMessage, cert, cetChain, policyErrors) =>
+                    (httpRequestMessage, cert, certChain, policyErrors) =>
                     {
                         return policyErrors == SslPolicyErrors.None;
                     }

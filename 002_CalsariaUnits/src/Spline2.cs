@@ -195,9 +195,9 @@ namespace Calsaria.Units
             return _valuesTestResult;
         }
 
-        void CalculateSpline(BoundaryCondition boundryCondition)
+        void CalculateSpline(BoundaryCondition boundaryCondition)
         {
-            switch (boundryCondition)
+            switch (boundaryCondition)
             {
                 case BoundaryCondition.NotAKnot:
                     CalculateSplineNotAKnot();

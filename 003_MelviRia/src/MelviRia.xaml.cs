@@ -68,9 +68,9 @@ namespace MelviRia
 		{
 			string path = Path.GetTempPath() + @"calsariaLog_" + Guid.NewGuid().ToString() + ".log";
 			// Create a file to write to. 
-			var stM = File.CreateText(path);
-			stM.WriteLine(strLogFile);
-			stM.Close();
+			var writer = File.CreateText(path);
+			writer.WriteLine(strLogFile);
+			writer.Close();
 			// Recorded so that the Closing handler deletes the file when the window closes.
 			strTemporaryFiles.Add(path);
 			return path;
