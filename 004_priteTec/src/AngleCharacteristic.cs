@@ -19,14 +19,14 @@ namespace priteTec
     public class AngleCharacteristic : Characteristic
     {
 
-        private EDisplayInclinationUnit selectedAngeUnit { get; set; } = EDisplayInclinationUnit.deg;
+        private EDisplayInclinationUnit selectedAngleUnit { get; set; } = EDisplayInclinationUnit.deg;
 
 
         public override string Unit
         {
             get
             {
-                return selectedAngeUnit.ToString();
+                return selectedAngleUnit.ToString();
             }
         }
 
@@ -41,7 +41,7 @@ namespace priteTec
         /// own setting, and only mRad has format settings.
         /// </summary>
         private Dictionary<EDisplayInclinationUnit, int> _stepSize = new Dictionary<EDisplayInclinationUnit, int>();
-        private Dictionary<EDisplayInclinationUnit, UnitFormatSettings> _fs = new Dictionary<EDisplayInclinationUnit, UnitFormatSettings>();
+        private Dictionary<EDisplayInclinationUnit, UnitFormatSettings> _formatSettings = new Dictionary<EDisplayInclinationUnit, UnitFormatSettings>();
 
         public AngleCharacteristic(CalsariaCharacteristicBase characteristic, CancellationToken token) : base(characteristic, token)
         {
@@ -50,7 +50,7 @@ namespace priteTec
             _stepSize[EDisplayInclinationUnit.deg] = 5;
             _stepSize[EDisplayInclinationUnit.mRad] = 2;
 
-            _fs[EDisplayInclinationUnit.mRad] = new UnitFormatSettings(1, 2);
+            _formatSettings[EDisplayInclinationUnit.mRad] = new UnitFormatSettings(1, 2);
         }
 
         /// <summary>
@@ -62,9 +62,9 @@ namespace priteTec
             {
                 a.StepSize = _stepSize[unit];
             }
-            if (_fs.ContainsKey(unit))
+            if (_formatSettings.ContainsKey(unit))
             {
-                a.UnitFormatSettings = _fs[unit];
+                a.UnitFormatSettings = _formatSettings[unit];
             }
             return a.ToString(false);
         }
@@ -85,17 +85,17 @@ namespace priteTec
         public override string ConvertValue(CalsariaValueBase value)
         {
             string text = base.ConvertValue(value);
-            if (!(value?.ValueObj is double || value?.ValueObj is float) || !_angleUnits.ContainsKey(selectedAngeUnit))
+            if (!(value?.ValueObj is double || value?.ValueObj is float) || !_angleUnits.ContainsKey(selectedAngleUnit))
             {
                 return text;
             }
-            return formatAngle(new Angle(System.Convert.ToDouble(value.ValueObj), _angleUnits[selectedAngeUnit]), selectedAngeUnit);
+            return formatAngle(new Angle(System.Convert.ToDouble(value.ValueObj), _angleUnits[selectedAngleUnit]), selectedAngleUnit);
         }
 
 
         public override void setSelectedUnit(EDisplayInclinationUnit selectedUnitInclination, EDisplayTemperaturUnit selectedUnitTemperature)
         {
-            selectedAngeUnit = selectedUnitInclination;
+            selectedAngleUnit = selectedUnitInclination;
             // Re-reads the value with no token, so a failure while disconnected never raises
             // cancellation.
             Get(CancellationToken.None);

@@ -38,22 +38,22 @@ namespace priteTec
                     break;
 
                 case DeviceCharacteristicNode devCharNode:
-                    var items2 = new List<InfoItem>();
-                    items2.Clear();
-                    items2.Add(new InfoItem() { Name = "Name", Value = devCharNode.Name });
-                    items2.Add(new InfoItem() { Name = "Unit", Value = devCharNode.Unit });
-                    items2.Add(new InfoItem() { Name = "Url", Value = devCharNode.Characteristic.CharacteristicObj.URL });
-                    items2.Add(new InfoItem() { Name = "Url (physical)", Value = devCharNode.Characteristic.CharacteristicObj.URLphysical });
+                    var characteristicItems = new List<InfoItem>();
+                    characteristicItems.Clear();
+                    characteristicItems.Add(new InfoItem() { Name = "Name", Value = devCharNode.Name });
+                    characteristicItems.Add(new InfoItem() { Name = "Unit", Value = devCharNode.Unit });
+                    characteristicItems.Add(new InfoItem() { Name = "Url", Value = devCharNode.Characteristic.CharacteristicObj.URL });
+                    characteristicItems.Add(new InfoItem() { Name = "Url (physical)", Value = devCharNode.Characteristic.CharacteristicObj.URLphysical });
 
                     // The setting is read only when Show runs, so the advanced rows appear or
                     // vanish only on the next call.
                     if (garbeLioWindow.Settings.AdvancedEnabled)
                     {
-                        items2.Add(new InfoItem() { Name = "Service Handle", Value = devCharNode.Characteristic.CharacteristicObj.Service.Handle.ToString()});
-                        items2.Add(new InfoItem() { Name = "Characteristic Index", Value = devCharNode.Characteristic.CharacteristicObj.CharacteristicIndex.ToString()});
+                        characteristicItems.Add(new InfoItem() { Name = "Service Handle", Value = devCharNode.Characteristic.CharacteristicObj.Service.Handle.ToString()});
+                        characteristicItems.Add(new InfoItem() { Name = "Characteristic Index", Value = devCharNode.Characteristic.CharacteristicObj.CharacteristicIndex.ToString()});
                     }
 
-                    lstCharacteristicInfoList.ItemsSource = items2 as IEnumerable;
+                    lstCharacteristicInfoList.ItemsSource = characteristicItems as IEnumerable;
                     Visibility = Visibility.Visible;
                     break;
             }

@@ -19,7 +19,7 @@ namespace priteTec
 
         private WyBus _wyBus;
         private CalsariaDevice _calsariaDevice;
-        private CalsariaCharacteristicBase? _logCharacteristics;
+        private CalsariaCharacteristicBase? _logCharacteristic;
         private CalsariaCharacteristicUint8? _logLevelCharacteristic;
         private IList<LogLevelEntry> _logLevels;
         public LogMessageWindow(WyBus wyBus, CalsariaDevice calsariaDevice)
@@ -57,13 +57,13 @@ namespace priteTec
                     CalsariaService? service = _calsariaDevice.GetDeviceService();
                     if (service != null)
                     {
-                        _logCharacteristics = service.GetCharacteristicByIndex(DebugLogCharacteristicIndex);
-                        if (_logCharacteristics != null)
+                        _logCharacteristic = service.GetCharacteristicByIndex(DebugLogCharacteristicIndex);
+                        if (_logCharacteristic != null)
                         {
                             // Subscribing before enabling notification keeps the first messages
                             // from being lost.
                             _wyBus.OnCharacteristicChanged += _wyBus_OnCharacteristicChanged;
-                            _logCharacteristics.EnableNotification();
+                            _logCharacteristic.EnableNotification();
                         }
                     }
 
@@ -96,7 +96,7 @@ namespace priteTec
         {
             Utils.RunOnUIThread(() =>
             {
-                if (_logCharacteristics != null && _logCharacteristics.URL == characteristic.URL)
+                if (_logCharacteristic != null && _logCharacteristic.URL == characteristic.URL)
                 {
                     // Continuation lines are indented by the timestamp's length, and the first
                     // line's indent is replaced by the timestamp. For "a\nb", "a" follows the
@@ -155,8 +155,8 @@ namespace priteTec
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             _wyBus.OnCharacteristicChanged -= _wyBus_OnCharacteristicChanged;
-            if (_logCharacteristics != null)
-                _logCharacteristics.DisableNotification();
+            if (_logCharacteristic != null)
+                _logCharacteristic.DisableNotification();
         }
 
         private void btnCopyToClipboard_Click(object sender, RoutedEventArgs e)

@@ -39,21 +39,21 @@ namespace priteTec
             if (garbeLioWindow.Settings.AdvancedEnabled)
             {
                 lblVersion.Visibility = Visibility.Hidden;
-                lblVersionCombo.Visibility = Visibility.Visible;
+                cmbVersion.Visibility = Visibility.Visible;
             }
             else
             {
                 lblVersion.Visibility = Visibility.Visible;
-                lblVersionCombo.Visibility = Visibility.Hidden;
+                cmbVersion.Visibility = Visibility.Hidden;
             }
-            lblVersionCombo.Items.Clear();
+            cmbVersion.Items.Clear();
             foreach (CalsariaFirmware item in firmware)
             {
-                lblVersionCombo.Items.Add(item.Version.ToString());
+                cmbVersion.Items.Add(item.Version.ToString());
             }
             // Setting SelectedIndex can raise SelectionChanged. The direct call fills the labels
             // and SelectedFirmware either way.
-            lblVersionCombo.SelectedIndex = 0;            
+            cmbVersion.SelectedIndex = 0;            
             selectFirmware(0);
             BitmapImage img = Utils.Base64ToBitmapImage(dev.Icon);
             imgDevice.Source = img;
@@ -74,7 +74,7 @@ namespace priteTec
             lblCreated.Content = dt.ToString("dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        private void lblVersionCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void cmbVersion_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ComboBox c = sender as ComboBox;
             int index = c.SelectedIndex;

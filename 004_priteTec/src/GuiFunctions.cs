@@ -25,7 +25,7 @@ namespace priteTec
 
         }
 
-        #region Gui-functions triggered by OsComm. Delegates are implemented in the calling GUI componentz
+        #region Gui-functions triggered by OsComm. Delegates are implemented in the calling GUI component
 
         public void SamplingView()
         {

@@ -13,16 +13,16 @@ namespace priteTec
     /// </summary>
     internal class AngleUnitEntry
     {
-        public EDisplayInclinationUnit Tp { get; set; }
+        public EDisplayInclinationUnit Unit { get; set; }
         public String Name { get; set; }
-        public AngleUnitEntry(EDisplayInclinationUnit tp, string name) { Tp = tp; Name = name; }
+        public AngleUnitEntry(EDisplayInclinationUnit unit, string name) { Unit = unit; Name = name; }
 
     }
     internal class TemperatureUnitEntry
     {
-        public EDisplayTemperaturUnit Tp { get; set; }
+        public EDisplayTemperaturUnit Unit { get; set; }
         public String Name { get; set; }
-        public TemperatureUnitEntry(EDisplayTemperaturUnit tp, string name) { Tp = tp; Name = name; }
+        public TemperatureUnitEntry(EDisplayTemperaturUnit unit, string name) { Unit = unit; Name = name; }
 
     }
 }

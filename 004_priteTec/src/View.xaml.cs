@@ -48,7 +48,7 @@ namespace priteTec
 
             // If the saved unit is not in the list, such as an advanced unit with advanced mode
             // off, nothing is selected and the setting is left as it is.
-            var selectedAngleUnits = angleUnits.Where(d => d.Tp == _pg.SelectedUnitInclination).ToList();
+            var selectedAngleUnits = angleUnits.Where(d => d.Unit == _pg.SelectedUnitInclination).ToList();
             if (selectedAngleUnits.Count == 1)
             {
                 cmbUnitAngle.SelectedIndex = angleUnits.IndexOf(selectedAngleUnits[0]);
@@ -58,10 +58,10 @@ namespace priteTec
             temperatureUnits.Add(new TemperatureUnitEntry(EDisplayTemperaturUnit.celcius, "°C"));
             temperatureUnits.Add(new TemperatureUnitEntry(EDisplayTemperaturUnit.fahrenheit, "°F"));
             cmbUnitTemperature.ItemsSource = temperatureUnits;
-            var selectedTaperatureUnits = temperatureUnits.Where(d => d.Tp == _pg.SelectedUnitTemperature).ToList();
-            if (selectedTaperatureUnits.Count == 1)
+            var selectedTemperatureUnits = temperatureUnits.Where(d => d.Unit == _pg.SelectedUnitTemperature).ToList();
+            if (selectedTemperatureUnits.Count == 1)
             {
-                cmbUnitTemperature.SelectedIndex = temperatureUnits.IndexOf(selectedTaperatureUnits[0]);
+                cmbUnitTemperature.SelectedIndex = temperatureUnits.IndexOf(selectedTemperatureUnits[0]);
             }
 
             imgTrigger.Visibility = Visibility.Hidden;
@@ -125,7 +125,7 @@ namespace priteTec
             // The pattern match skips a null selection.
             if (cmbUnitAngle.SelectedItem is AngleUnitEntry unitEntry)
             {
-                _pg.SelectedUnitInclination = unitEntry.Tp;
+                _pg.SelectedUnitInclination = unitEntry.Unit;
             }
         }
 
@@ -133,7 +133,7 @@ namespace priteTec
         {
             if (cmbUnitTemperature.SelectedItem is TemperatureUnitEntry unitEntry)
             {
-                _pg.SelectedUnitTemperature = unitEntry.Tp;
+                _pg.SelectedUnitTemperature = unitEntry.Unit;
             }
         }
 

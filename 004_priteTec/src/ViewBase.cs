@@ -55,11 +55,11 @@ namespace priteTec
 
         public void setWizard(onNextClick onNext, onBackClick onBack, onCancelClick onCancel, enabledButtons enabledButtons, bool unitSelectionAvailable)
         {
-            // The delegates are stored first because the Vailable properties read them for the
+            // The delegates are stored first because the Available properties read them for the
             // initial button state.
             setButtonDelegates(onNext, onBack, onCancel);
             _enabledButtons = enabledButtons;
-            _enabledButtons?.Invoke(NextVailable, BackVailable, CancelVailable, unitSelectionAvailable);
+            _enabledButtons?.Invoke(NextAvailable, BackAvailable, CancelAvailable, unitSelectionAvailable);
         }
 
         public void setButtonDelegates(onNextClick onNext, onBackClick onBack, onCancelClick onCancel)
@@ -75,21 +75,21 @@ namespace priteTec
             _enabledButtons?.Invoke(next, back, cancel, unitSelection);
         }
 
-        public bool NextVailable
+        public bool NextAvailable
         {
             get
             {
                 return _onNext != null;
             }
         }
-        public bool BackVailable
+        public bool BackAvailable
         {
             get
             {
                 return _onBack != null;
             }
         }
-        public bool CancelVailable
+        public bool CancelAvailable
         {
             get
             {

@@ -181,11 +181,11 @@ namespace priteTec
         {
             uint sday = 0, shour = 0, smin = 0, ssec = 0;
 
-            string[] élements = stime.Split(' ');
+            string[] elements = stime.Split(' ');
 
             try
             {
-                foreach (string txtElement in élements)
+                foreach (string txtElement in elements)
                 {
                     if (txtElement.EndsWith("d"))
                         sday = uint.Parse(txtElement.TrimEnd('d'));
@@ -301,8 +301,8 @@ namespace priteTec
             txtGateTime.Text = _valueService.SamplingTime.Value.ToString();
             txtInterval.Text = secondsToText((int)_revMeasService.Interval.Value);
 
-            foreach (var charakteristic in _charToRegister)
-                charakteristic.EnableNotification(0);
+            foreach (var characteristic in _charToRegister)
+                characteristic.EnableNotification(0);
             updateControlVisibility();
             // Subscribed after the fields are filled, so the first notification validates the
             // loaded values.
@@ -320,8 +320,8 @@ namespace priteTec
             catch { }
             // Unsubscribing keeps the bus from holding and updating this view after it is left.
             _wyBus.OnCharacteristicChanged -= _wyBus_onCharacteristicChanged;
-            foreach (var charakteristic in _charToRegister)
-                charakteristic.DisableNotification();
+            foreach (var characteristic in _charToRegister)
+                characteristic.DisableNotification();
         }
 
 

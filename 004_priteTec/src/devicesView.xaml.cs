@@ -53,7 +53,7 @@ namespace priteTec
             pnlShowInfo.Visibility = Visibility.Hidden;
             pnlConnectPending.Visibility = Visibility.Hidden;
             trvDevices.IsEnabled = true;
-            btnFirmwyreUpdate.IsEnabled = false;
+            btnFirmwareUpdate.IsEnabled = false;
             btnSetNewAddress.IsEnabled = false;
             btnZeromatic.IsEnabled = false;
             setConnectable(false);
@@ -297,10 +297,10 @@ namespace priteTec
                 }
                 else
                 {
-                    var ttype = device.Interface.InterfaceType;
+                    var interfaceType = device.Interface.InterfaceType;
                     // Wireless devices without a parent node are hung under the connect root node,
                     // not added at top level, when there is one.
-                    if (rootNode != null && (ttype == EPortType.Bluetooth || ttype == EPortType.BluetoothLE || ttype == EPortType.Wyblue))
+                    if (rootNode != null && (interfaceType == EPortType.Bluetooth || interfaceType == EPortType.BluetoothLE || interfaceType == EPortType.Wyblue))
                     {
                         rootNode.AddDevice(device, token);
                     }
@@ -638,7 +638,7 @@ namespace priteTec
         private void TrvDevices_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             SelectedDevice = null;
-            btnFirmwyreUpdate.IsEnabled = false;
+            btnFirmwareUpdate.IsEnabled = false;
             btnSetNewAddress.IsEnabled = false;
             btnZeromatic.IsEnabled = false;
             HidePushInfo();
@@ -701,13 +701,13 @@ namespace priteTec
             {
                 // Without a newer version, the button is enabled only when advanced settings are
                 // on.
-                btnFirmwyreUpdate.IsEnabled = garbeLioWindow.Settings.AdvancedEnabled;
+                btnFirmwareUpdate.IsEnabled = garbeLioWindow.Settings.AdvancedEnabled;
                 // The list is sorted newest first, so First() is the latest matching firmware.
                 CalsariaFirmware latestFirmware = SelectedDeviceFirmware.First();
                 if (latestFirmware.Version.IsNewerThan(device.FirmwareVersion))
                 {
                     SetPushInfo("New version Available! Version " + latestFirmware.Version.ToString());
-                    btnFirmwyreUpdate.IsEnabled = true;
+                    btnFirmwareUpdate.IsEnabled = true;
                 }
             }
         }

@@ -116,8 +116,7 @@ namespace priteTec
                 Log.Error("Create config directory failed. {0}", ex.Message);
             }
 
-            string strT = Settings.AdvancedEnabled ? " (Advanced)" : "";
-            Title = _applicationName + "  " + _applicationVersion + strT;
+            Title = _applicationName + "  " + _applicationVersion + (Settings.AdvancedEnabled ? " (Advanced)" : "");
             Title = Title + (Settings.TunneledWyDcpEnabled ? " + tunneled WyDCP" : "");
 
             // A folder given in the settings replaces the default folder under
@@ -675,7 +674,7 @@ namespace priteTec
                     }
                 }
 
-                // Disconnect any connected devices for wireless interfacoe
+                // Disconnect any connected devices for wireless interfaces
                 foreach (var dev in _wyBus.Devices)
                 {
                     try
