@@ -49,8 +49,7 @@ namespace Calsaria.Logging
                 // The body is read into memory before the post, so the stream is buffered first.
                 await content.ReadAsStringAsync();
                 // ConfigureAwait(false) avoids resuming on a UI context.
-                var respMsg = await httpClient.PostAsync(requestUri, content, cancellationToken).ConfigureAwait(false);
-                return respMsg;
+                return await httpClient.PostAsync(requestUri, content, cancellationToken).ConfigureAwait(false);
             }
         }
 

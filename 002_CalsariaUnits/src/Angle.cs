@@ -333,7 +333,7 @@ namespace Calsaria.Units {
 
 		public static double Parse(string valueString)
 		{
-			if (TryParse(valueString, AngleUnit.Radian, out var rad, out var angle)) {
+			if (TryParse(valueString, AngleUnit.Radian, out _, out var angle)) {
 				return angle;
 			} else {
 				throw new UnitParseException("Error while parsing value string:" + valueString);

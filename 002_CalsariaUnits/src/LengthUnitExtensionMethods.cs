@@ -51,7 +51,7 @@ namespace Calsaria.Units
             LengthUnit? defaultLengthUnit)
         {
             bool success = false;
-            LengthUnit? tmp = null;
+            LengthUnit? firstUnit = null;
             lengthInMeter = 0.0;
             foreach (LengthUnit unit in Enum.GetValues(typeof(LengthUnit)))
             {
@@ -64,7 +64,7 @@ namespace Calsaria.Units
                         {
                             // Only the first unit that yields a parsable number is kept; later
                             // units still add to the total.
-                            tmp = tmp ?? unit;
+                            firstUnit = firstUnit ?? unit;
                             lengthInMeter += unit.ToMeters(val);
                             success = true;
                         }
@@ -80,7 +80,7 @@ namespace Calsaria.Units
             }
             // Falls back to Meters when nothing matched, even if the default unit was used for the
             // value.
-            lengthUnit = tmp ?? LengthUnit.Meter;
+            lengthUnit = firstUnit ?? LengthUnit.Meter;
             return success;
         }
 

@@ -140,7 +140,7 @@ namespace Calsaria.Units
         public static bool CUBSM1(int n, double[] X, double[] Y, double p, double[] Y2, double[] D, double[] C, double[] B, double[] A)
         {
             int i, j, k, l, m;
-            double t, v, w, x, y, z, xx, yy, zz, s;
+            double t, v, w, x, y, xx, yy, zz, s;
             double eps = 4.45e-16;
 
             if (n < 5)

@@ -9,18 +9,17 @@ namespace Calsaria.Units
     public enum TimeUnit
     {
         /// <summary>
-        /// UnitFactor counts 100-nanosecond ticks, e.g. 1 s is 10000000 and 1 day is 86400 *
-        /// 10000000 = 864000000000.
+        /// UnitFactor counts 100-nanosecond ticks, as TimeSpan does.
         /// </summary>
-        [TimeUnitAttribute("d", "", LocalizationKey = "Time_Day", UnitFactor = 864000000000L)]
+        [TimeUnitAttribute("d", "", LocalizationKey = "Time_Day", UnitFactor = TimeSpan.TicksPerDay)]
         Day = 1 << 4,
-        [TimeUnitAttribute("hr", "", LocalizationKey = "Time_Hour", UnitFactor = 36000000000L)]
+        [TimeUnitAttribute("hr", "", LocalizationKey = "Time_Hour", UnitFactor = TimeSpan.TicksPerHour)]
         Hour = 1 << 3,
-        [TimeUnitAttribute("min", "", LocalizationKey = "Time_Minute", UnitFactor = 600000000L)]
+        [TimeUnitAttribute("min", "", LocalizationKey = "Time_Minute", UnitFactor = TimeSpan.TicksPerMinute)]
         Minute = 1 << 2,
-        [TimeUnitAttribute("s", "", LocalizationKey = "Time_Second", UnitFactor = 10000000L)]
+        [TimeUnitAttribute("s", "", LocalizationKey = "Time_Second", UnitFactor = TimeSpan.TicksPerSecond)]
         Second = 1 << 1,
-        [TimeUnitAttribute("ms", "", LocalizationKey = "Time_Millisecond", UnitFactor = 10000L)]
+        [TimeUnitAttribute("ms", "", LocalizationKey = "Time_Millisecond", UnitFactor = TimeSpan.TicksPerMillisecond)]
         Millisecond = 1 << 0
     }
 }
