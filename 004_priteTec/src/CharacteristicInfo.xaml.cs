@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -29,17 +28,15 @@ namespace priteTec
             {
                 case DeviceNode deviceNode:
                     var items = new List<InfoItem>();
-                    items.Clear();
                     items.Add(new InfoItem() { Name = "Name", Value = deviceNode.Device.DeviceTypeName });
                     items.Add(new InfoItem() { Name = "Url", Value = deviceNode.Device.URL });
                     items.Add(new InfoItem() { Name = "Url (physical)", Value = deviceNode.Device.URLphysical });
-                    lstCharacteristicInfoList.ItemsSource = items as IEnumerable;
+                    lstCharacteristicInfoList.ItemsSource = items;
                     Visibility = Visibility.Visible;
                     break;
 
                 case DeviceCharacteristicNode devCharNode:
                     var characteristicItems = new List<InfoItem>();
-                    characteristicItems.Clear();
                     characteristicItems.Add(new InfoItem() { Name = "Name", Value = devCharNode.Name });
                     characteristicItems.Add(new InfoItem() { Name = "Unit", Value = devCharNode.Unit });
                     characteristicItems.Add(new InfoItem() { Name = "Url", Value = devCharNode.Characteristic.CharacteristicObj.URL });
@@ -53,7 +50,7 @@ namespace priteTec
                         characteristicItems.Add(new InfoItem() { Name = "Characteristic Index", Value = devCharNode.Characteristic.CharacteristicObj.CharacteristicIndex.ToString()});
                     }
 
-                    lstCharacteristicInfoList.ItemsSource = characteristicItems as IEnumerable;
+                    lstCharacteristicInfoList.ItemsSource = characteristicItems;
                     Visibility = Visibility.Visible;
                     break;
             }
@@ -69,7 +66,6 @@ namespace priteTec
             {
                 if (button.DataContext is InfoItem dataItem)
                 {
-                    var listViewItem = lstCharacteristicInfoList.ItemContainerGenerator.ContainerFromItem(dataItem);
                     var itemIndex = lstCharacteristicInfoList.Items.IndexOf(dataItem);
                     if (lstCharacteristicInfoList.Items[itemIndex] is InfoItem item)
                     {

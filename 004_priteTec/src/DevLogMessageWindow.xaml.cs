@@ -73,7 +73,7 @@ namespace priteTec
                         {
                             // This raises CmbLoglevel_SelectionChanged, whose equality check
                             // avoids writing back the level the device already has.
-                            cmbLoglevel.SelectedIndex = (int)_logLevelCharacteristic.Value;
+                            cmbLoglevel.SelectedIndex = _logLevelCharacteristic.Value;
                             onFinished();
                             Show();
                         });
@@ -135,11 +135,11 @@ namespace priteTec
                     if (_logLevelCharacteristic.Value != levelEntry.Value)
                         _logLevelCharacteristic.Write(levelEntry.Value);
                 }
-                catch (CalsariaException ex)
+                catch (CalsariaException)
                 {
                     Log.Error($"Can not set log level {levelEntry.Value} on device {_calsariaDevice.SerialNumber}");
                     // The box goes back to the level the device still has.
-                    cmbLoglevel.SelectedIndex = (int)_logLevelCharacteristic.Value;
+                    cmbLoglevel.SelectedIndex = _logLevelCharacteristic.Value;
                 }
             }
         }

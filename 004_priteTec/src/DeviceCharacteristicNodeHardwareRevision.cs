@@ -23,7 +23,7 @@ namespace priteTec
                 {
                     if (v > 33) return _characteristic.Value;
                     if (v == 0) return "_";
-                    return ((char)(v + (ushort)'A' -  1)).ToString();
+                    return ((char)(v + 'A' - 1)).ToString();
                 }
                 else
                 {

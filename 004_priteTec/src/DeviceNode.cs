@@ -28,7 +28,7 @@ namespace priteTec
         /// <summary>
         /// Nullable only to suit the binding; this getter never returns null.
         /// </summary>
-        public bool? IsConnected => Device.IsConnected ? true : false;
+        public bool? IsConnected => Device.IsConnected;
         public bool IsCreated => _device.DeviceConnectionState == EDeviceConnectionState.Created;
         public string ConnectionStatus => "(" + EDeviceConnectionState_txt.Get(_device.DeviceConnectionState) + ")";
         #endregion
@@ -413,7 +413,7 @@ namespace priteTec
         }
         public override string ToString()
         {         
-            return string.Format("Device node of device " + this.Device.SerialNumber);            
+            return "Device node of device " + this.Device.SerialNumber;            
         }
     }
 }

@@ -55,8 +55,7 @@ namespace priteTec
             // and SelectedFirmware either way.
             cmbVersion.SelectedIndex = 0;            
             selectFirmware(0);
-            BitmapImage img = Utils.Base64ToBitmapImage(dev.Icon);
-            imgDevice.Source = img;
+            imgDevice.Source = Utils.Base64ToBitmapImage(dev.Icon);
             SetButtonsEnable(false, true, true, false);
         }
 
@@ -78,7 +77,6 @@ namespace priteTec
         {
             ComboBox c = sender as ComboBox;
             int index = c.SelectedIndex;
-            string? selectedItem = c.SelectedItem as string;
             selectFirmware(index);
         }
     }

@@ -145,7 +145,7 @@ namespace priteTec
         {
             get
             {
-                return lstInterfaces.SelectedItems.Cast<lstInterface>().ToList().Select(d => d.Interface).ToList();
+                return lstInterfaces.SelectedItems.Cast<lstInterface>().Select(d => d.Interface).ToList();
             }
         }
 
@@ -153,7 +153,7 @@ namespace priteTec
         {
             // Stores the selected URLs as a JSON array, which the constructor reads back next
             // time.
-            string selInterfaces = JsonSerializer.Serialize(lstInterfaces.SelectedItems.Cast<lstInterface>().ToList().Select(itf => itf.Interface.URL).ToList());
+            string selInterfaces = JsonSerializer.Serialize(lstInterfaces.SelectedItems.Cast<lstInterface>().Select(itf => itf.Interface.URL).ToList());
             garbeLioWindow.Settings.SelectedInterface = selInterfaces;
             base.Next();
         }

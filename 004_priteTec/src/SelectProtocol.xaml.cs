@@ -135,8 +135,7 @@ namespace priteTec
         /// </summary>
         public void setWyBusAddress(ref int value, string addressString, int defaultValue)
         {
-            int address = defaultValue;
-            address = byte.Parse(addressString);
+            int address = byte.Parse(addressString);
             setWyBusAddress(ref value, address, defaultValue);
         }
 

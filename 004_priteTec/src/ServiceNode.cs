@@ -233,7 +233,7 @@ namespace priteTec
                     }
                 }
             }
-            catch (CalsariaExceptionBase _)
+            catch (CalsariaExceptionBase)
             {
                 // While the device is connected, a bus error is only logged. Once the device is
                 // disconnected, the error becomes a cancellation if one was requested; otherwise
@@ -288,10 +288,9 @@ namespace priteTec
             }
         }
         /// <summary>
-        /// Declared with new, so calls made through a base-class reference do not reach this
-        /// method. Every node with a matching URL is updated.
+        /// Every node with a matching URL is updated.
         /// </summary>
-        new public void UpdateValue(CalsariaCharacteristicBase characteristic, CalsariaValueBase value)
+        public void UpdateValue(CalsariaCharacteristicBase characteristic, CalsariaValueBase value)
         {
             foreach (DeviceCharacteristicNode characteristicNode in Characteristics)
             {
@@ -314,21 +313,12 @@ namespace priteTec
                 }
                 try
                 {
-                    Log.Debug(string.Concat(new string[]
-                    {
-                        "enable notification on service ",
-                        Service.URL
-                    }));
+                    Log.Debug("enable notification on service " + Service.URL);
                     Service.EnableNotification(10u);
                 }
-                catch (CalsariaException e)
+                catch (CalsariaException)
                 {
-                    Log.Error(string.Concat(new string[]
-                    {
-                        "enable notification on service ",
-                        Service.URL,
-                        " has failed"
-                    }));
+                    Log.Error("enable notification on service " + Service.URL + " has failed");
                 }
                 return;
             }
@@ -337,7 +327,7 @@ namespace priteTec
                 Log.Debug("disable notification on service " + Service.URL);
                 Service.DisableNotification();
             }
-            catch (CalsariaException exception)
+            catch (CalsariaException)
             {
                 Log.Error("disable notification on service " + Service.URL + " has failed");
             }

@@ -112,8 +112,7 @@ public partial class ValueInput : UserControl
 
     private void btnWriteOk_Click(object sender, RoutedEventArgs e)
     {
-        string val = txtSetCharValue.Text;
-        writeAndClose(val);
+        writeAndClose(txtSetCharValue.Text);
     }
 
     private void btnWriteCancel_Click(object sender, RoutedEventArgs e)

@@ -192,9 +192,9 @@ namespace priteTec
                     else if (txtElement.EndsWith("h"))
                         shour = uint.Parse(txtElement.TrimEnd('h'));
                     else if (txtElement.EndsWith("m"))
-                        smin = uint.Parse(txtElement.TrimEnd("m".ToCharArray()));
+                        smin = uint.Parse(txtElement.TrimEnd('m'));
                     else if (txtElement.EndsWith("s"))
-                        ssec = uint.Parse(txtElement.TrimEnd("s".ToCharArray()));
+                        ssec = uint.Parse(txtElement.TrimEnd('s'));
                     else
                     {
                         // A part without a unit suffix makes the whole text parse as a plain

@@ -98,10 +98,8 @@ namespace priteTec
             _applicationVersion = version.FileVersion;
 
             // define the path to the firmware release
-            string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-
-            //wyBus ini directory
             _firmwareFilesFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Calsaria", version.ProductName,  _firmwareFilesFolder.TrimStart('\\'));
+            //wyBus ini directory
             string iniDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Calsaria", version.ProductName, "config");
             // If the config directory cannot be created, the bus gets an empty ini path instead of
             // the call failing.
@@ -401,7 +399,7 @@ namespace priteTec
         {
             // SetState is also called from worker threads (bus init, firmware update, address
             // change), so all UI work is marshalled here.
-            Utils.RunOnUIThread(new Action(() =>
+            Utils.RunOnUIThread(() =>
             {
                 Log.Information($"SetState: {_state} -> {newState}");
 
@@ -519,16 +517,16 @@ namespace priteTec
                                                 false);
                         break;
                 }
-            }));
+            });
         }
 
-        private void __initWyBus(object config)
+        private void __initWyBus(WyBusConfig config)
         {
             // Runs on the init thread, not the UI thread.
             _pageBusy.setProgress(1);
             _pageBusy.SetButtonsEnable(false, false, false, false);
 
-            _wyBus = new Calsaria.WyBus.WyBus((WyBusConfig)config);
+            _wyBus = new Calsaria.WyBus.WyBus(config);
             wyBusInitialized();
         }
 
@@ -577,7 +575,7 @@ namespace priteTec
                 _wyBus.FirmwareUpdate(device, fw);
                 _pageDevices.SetPushInfo("Firmware update successfully done");
             }
-            catch (CalsariaExceptionBase e)
+            catch (CalsariaExceptionBase)
             {
                 _pageDevices.SetPushInfo($"Firmware update has FAILED. Please close calsariaSOFT3 and start again");
             }
@@ -639,7 +637,7 @@ namespace priteTec
                 }
                 _pageDevices.SetPushInfo(written ? $"WyBus Address of device {selectedDevice.SerialNumber} changed to {newWyBusAddress}" : "ERROR: Change wyBus Address failed!");
             }
-            catch (CalsariaException e)
+            catch (CalsariaException)
             {
                 _pageDevices.SetPushInfo($"ERROR: Change wyBus Address failed!");
             }
@@ -685,7 +683,7 @@ namespace priteTec
                             dev.Disconnect();
                         }
                     }
-                    catch (CalsariaExceptionBase exc) { }
+                    catch (CalsariaExceptionBase) { }
                 }
             }
             // Runs last, after sampling has stopped and wireless devices are disconnected.
